@@ -1,0 +1,7 @@
+namespace ValneTra.BusinessLayer.Contracts
+{
+  public interface IBusinessEntity
+  {
+    int Id { get; set; }
+  }
+}

@@ -1,0 +1,8 @@
+namespace ValneTra.BusinessLayer
+{
+  public enum AppEdition
+  {
+    Lite = 0,
+    Normal = 1
+  }
+}

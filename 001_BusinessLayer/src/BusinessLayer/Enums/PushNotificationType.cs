@@ -1,0 +1,9 @@
+namespace ValneTra.BusinessLayer
+{
+  public enum PushNotificationType
+  {
+    OutsideGeofence = 1,
+    NewPositionInAlarmMode = 2,
+    UpdateApp = 3,
+  }
+}
