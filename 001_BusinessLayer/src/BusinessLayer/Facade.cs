@@ -240,7 +240,7 @@ namespace ValneTra.BusinessLayer
         if (tracker == null)
           return;
 
-        this.repository.SaveTracker(tracker);
+        this.SaveTracker(tracker);
 
         if (updatePositions)
           await this.UpdatePositionsAsync(trackerId);
@@ -263,12 +263,12 @@ namespace ValneTra.BusinessLayer
         if (this.GetShouldUpdate(lastUpdate))
           return;
 
-        var trackers = await this.serverAccess.GetTrackersAsync();
+        var trackers = await this.serverAccess.GetTrackersAsync(this.currentUser.Id);
         if (trackers == null)
           return;
 
         foreach (Tracker tracker in trackers)
-          this.repository.SaveTracker(tracker);
+          this.SaveTracker(tracker);
 
         this.RaiseTrackersUpdated();
 
@@ -293,15 +293,28 @@ namespace ValneTra.BusinessLayer
         if (this.GetShouldUpdate(lastUpdate))
           return;
 
-        IList<Position> positions = await this.serverAccess.GetPositionsAsync(trackerId);
+        IList<Position> positions = await this.serverAccess.GetPositionsAsync(trackerId, lastUpdate ?? DateTime.MinValue);
 
         foreach (Position position in positions)
           this.repository.SavePosition(position);
+        this.repository.SetTrackerPositionsUpdate(trackerId, DateTime.Now);
       }
       finally
       {
         this.updatePositionsMutex.Release();
       }
+    }
+
+    private void SaveTracker(Tracker tracker)
+    {
+      var storedTracker = this.repository.GetTracker(tracker.Id);
+      if (storedTracker != null)
+      {
+        tracker.ShowOnMap = storedTracker.ShowOnMap;
+        tracker.OnDevicePositionsUpdateTime = storedTracker.OnDevicePositionsUpdateTime;
+      }
+      tracker.OnDeviceUpdateTime = DateTime.Now;
+      this.repository.SaveTracker(tracker);
     }
 
     private bool GetShouldUpdate(DateTime? lastUpdate)
