@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Collections.Generic;
 using System.Text;
 using ValneTra.BusinessLayer;
@@ -27,7 +26,7 @@ namespace ValneTra.Droid
 	[Application]
 	public class MainApp : Application
 	{
-		AppEdition appEdition = AppEdition.Free;
+		AppEdition appEdition = AppEdition.Lite;
 
 		static MainApp instance;
 		ISharedPreferences sharedPref;
@@ -73,7 +72,7 @@ namespace ValneTra.Droid
 			// because the app might also be opened by the OS if the app or another part of it wants to 
 			// use a not definied Context, for example if a texbox was clicked (keyboard presented)
 
-			if (Facade.Instance.AppEdition == AppEdition.Premium && IsPlayServicesAvailable ()) {
+			if (Facade.Instance.AppEdition == AppEdition.Normal && IsPlayServicesAvailable ()) {
 				Intent intent = new Intent (this, typeof(RegistrationIntentService));
 				this.StartService (intent);
 			}
@@ -188,7 +187,7 @@ namespace ValneTra.Droid
 
 		public async Task ProcessPushNotificationsAsync ()
 		{
-			if (Facade.Instance.AppEdition == AppEdition.Free) {
+			if (Facade.Instance.AppEdition == AppEdition.Lite) {
 				return;
 			}
 
@@ -209,7 +208,7 @@ namespace ValneTra.Droid
 				Tracker tracker = Facade.Instance.GetTracker (pushNotification.TrackerId);
 
 				if (tracker.GetHasSubsription ()) {
-					if (pushNotification.Type == PushNotificationType.OutsideTrackerGeofence) {
+					if (pushNotification.Type == PushNotificationType.OutsideGeofence) {
 						Activity.RunOnUiThread (() => Alerts.ShowOutsideGeofenceAlert (tracker.Name,
 						                                                               (object sender, DialogClickEventArgs e) => {
 							ShowTrackerOnMainMap (tracker.Id);
@@ -218,7 +217,7 @@ namespace ValneTra.Droid
 						                                                               (object sender, DialogClickEventArgs e) => {
 							SetPushNotificationAsOld (pushNotification); 
 						}));
-					} else if (pushNotification.Type == PushNotificationType.TrackerStartReportAlarmnMode) {
+					} else if (pushNotification.Type == PushNotificationType.NewPositionInAlarmMode) {
 						Activity.RunOnUiThread (() => Alerts.ShowPositionInAlarmModeAlert (tracker.Name,
 						                                                                   (object sender, DialogClickEventArgs e) => {
 							ShowTrackerOnMainMap (tracker.Id);
@@ -290,7 +289,7 @@ namespace ValneTra.Droid
 
 		public void MaybeShowBuyValnetraAlert ()
 		{
-			if (this.appEdition == AppEdition.Free && Facade.Instance.GetCurrentUser () != null) {
+			if (this.appEdition == AppEdition.Lite && Facade.Instance.GetCurrentUser () != null) {
 				Alerts.ShowBuyValnetraAlert ();
 			}
 		}

@@ -9,7 +9,6 @@ using Android.Util;
 using Android.Gms.Gcm;
 using ValneTra.BusinessLayer;
 using ValneTra.Droid.UserInterface;
-using ValneTra.Droid.UserInterface.SettingsUI;
 using ValneTra.Droid;
 
 namespace ValneTra.Droid.Gcm
@@ -39,7 +38,7 @@ namespace ValneTra.Droid.Gcm
             intent.AddFlags(ActivityFlags.ClearTop);
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
 
-            string description = type == PushNotificationType.MaybeYourTurn 
+            string description = type == PushNotificationType.OutsideGeofence 
                 ? GetString(Resource.String.push_type_maybe_your_turn) 
                 : GetString(Resource.String.push_type_your_turn);
 

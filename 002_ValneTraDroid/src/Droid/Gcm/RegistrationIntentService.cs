@@ -7,8 +7,6 @@ using Android.OS;
 using Android.Util;
 using Android.Gms.Gcm;
 using Android.Gms.Gcm.Iid;
-using ValneTra.Database;
-using ValneTra.Web;
 using Android.Preferences;
 
 namespace ValneTra.Droid.Gcm

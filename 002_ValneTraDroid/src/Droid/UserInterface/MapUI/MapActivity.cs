@@ -12,16 +12,10 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using ValneTra.BusinessLayer;
-using ValneTra.Droid.UserInterface.AboutUI;
 using ValneTra.Droid.UserInterface.AlertsUI;
-using ValneTra.Droid.UserInterface.BuyUI;
 using ValneTra.Droid.UserInterface.InfoUI;
-using ValneTra.Droid.UserInterface.MenuTrackerUI;
 using ValneTra.Droid.UserInterface.MiscUI;
-using ValneTra.Droid.UserInterface.MyAccountUI;
 using ValneTra.Droid.UserInterface.ShowTrackerUI;
-using ValneTra.Droid.UserInterface.SupportUI;
-using ValneTra.Droid.UserInterface.TrackerDetailUI;
 using ValneTra.Droid.UserInterface.TrackerListUI;
 using ValneTra.ServiceAccessLayer;
 using ValneTra.Tools;
@@ -266,7 +260,7 @@ namespace ValneTra.Droid.UserInterface.MapUI
                         RunOnUiThread(() => marker.AddToMap(map));
 
                         // geofence 
-                        if (facade.AppEdition == AppEdition.Track && tracker.Mode == TrackerMode.Geofence)
+                        if (facade.AppEdition == AppEdition.Normal && tracker.Mode == TrackerMode.Geofence)
                         {
                             if (tracker.GeofenceLatitude.CompareTo(0.0) != 0)
                             {

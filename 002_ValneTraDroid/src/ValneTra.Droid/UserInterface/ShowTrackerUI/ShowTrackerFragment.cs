@@ -51,7 +51,7 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 			this.facade.TrackersUpdated += facade_TrackersUpdated;
 
 			//Remove the toolbar in the free version
-			if (ValneTra.BusinessLayer.Facade.Instance.AppEdition == AppEdition.Free)
+			if (ValneTra.BusinessLayer.Facade.Instance.AppEdition == AppEdition.Lite)
 				RemoveToolbar ();
 		}
 

@@ -15,7 +15,7 @@ using ValneTra.Droid.UserInterface.InfoUI;
 
 namespace ValneTra.Droid.UserInterface.TrackerListUI
 {
-	public class TrackerListFragment : ListFragment
+	public class TrackerListFragment : Android.Support.V4.App.ListFragment
 	{
 		private Facade facade;
 
@@ -39,6 +39,7 @@ namespace ValneTra.Droid.UserInterface.TrackerListUI
             base.OnActivityCreated (savedInstanceState);
             InitTitle ();
             InitToolbar ();
+            InitTrackerList ();
 
             ShowUser ();
             ShowTrackers ();

@@ -90,7 +90,7 @@ namespace ValneTra.Droid.UserInterface.TrackerUI
         private void HideRows()
         {
             //Community edition
-            if(this.facade.AppEdition == AppEdition.Community)
+            if(this.facade.AppEdition == AppEdition.Lite)
             {
                 RelativeLayout rowLog = FindViewById<RelativeLayout> (Resource.Id.rowLog);
                 rowLog.Visibility = ViewStates.Gone;

@@ -114,6 +114,7 @@ namespace ValneTra.Droid.UserInterface.GeofenceUI
 			InitNavigationBar();
 			InitToolbar();
 			InitSwitchView();
+			InitHintView();
 			InitMap();
 			InitGeofenceCircle();
 
@@ -368,7 +369,7 @@ namespace ValneTra.Droid.UserInterface.GeofenceUI
 			{
 				this.grayMapLayer.Visibility = ViewStates.Visible;
 
-				await this.facade.SetTrackerModeAsync(this.tracker.Id, TrackerMode.Normal);
+				await this.facade.SetTrackerModeAsync(this.tracker.Id, TrackerMode.Sleep);
 			}
 		}
 

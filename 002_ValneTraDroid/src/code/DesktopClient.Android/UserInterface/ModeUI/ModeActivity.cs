@@ -154,11 +154,8 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 			if (facade.AppEdition == AppEdition.Lite) {
 				var rowGeofence = FindViewById<RelativeLayout> (Resource.Id.rowGeofenceGroup);
 				rowGeofence.Visibility = ViewStates.Gone;
-			} else if (facade.AppEdition == AppEdition.Full) {
-				var rowGeofenceSelector = FindViewById<RelativeLayout> (Resource.Id.rowGeofenceSelector);
-				rowGeofenceSelector.Visibility = ViewStates.Gone;
 			}
-			if (tracker.Type == TrackerType.Couple) {
+			if (tracker.Type == TrackerType.Dummy) {
 				var rowGroup = FindViewById<RelativeLayout> (Resource.Id.rowGroup);
 				rowGroup.Visibility = ViewStates.Gone;
 				var rowLive = FindViewById<RelativeLayout> (Resource.Id.rowLiveGroup);
@@ -190,12 +187,12 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 		{
 			tracker = facade.GetTracker (tracker.Id);
 			switch (tracker.Mode) {
-			case TrackerMode.Dormant:
+			case TrackerMode.Sleep:
 				swLive.SilentlySetChecked (false);
 				swGeofence.SilentlySetChecked (false);
 				swAlarm.SilentlySetChecked (false);
 				break;
-			case TrackerMode.Active:
+			case TrackerMode.Live:
 				swLive.SilentlySetChecked (true);
 				swGeofence.SilentlySetChecked (false);
 				swAlarm.SilentlySetChecked (false);
@@ -211,7 +208,7 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 				swAlarm.SilentlySetChecked (true);
 				break;
 			}
-			if (tracker.Mode == TrackerMode.Dormant) {
+			if (tracker.Mode == TrackerMode.Sleep) {
 				lblInfo.Text = string.Empty;
 				StopPeriodicUpdating ();
 			} else if (tracker.UpdateWaiting) {
@@ -256,9 +253,9 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 		private async void SwLive_CheckedChange (object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
 		{
 			if (swLive.Checked) {
-				await SetModeAsync (TrackerMode.Active);
+				await SetModeAsync (TrackerMode.Live);
 			} else {
-				await SetModeAsync (TrackerMode.Dormant);
+				await SetModeAsync (TrackerMode.Sleep);
 			}
 		}
 		private async void SwGeofence_CheckedChange (object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
@@ -267,7 +264,7 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 				swGeofence.SilentlySetChecked (false);
 				Alerts.ShowCanNotActivateGeofenceInLiteEditionAlert ();
 			} else {
-				await SetModeAsync (TrackerMode.Dormant);
+				await SetModeAsync (TrackerMode.Sleep);
 			}
 		}
 		private async void SwAlarm_CheckedChange (object sender, Android.Widget.CompoundButton.CheckedChangeEventArgs e)
@@ -275,7 +272,7 @@ namespace ValneTra.Droid.UserInterface.ModeUI
 			if (swAlarm.Checked) {
 				await SetModeAsync (TrackerMode.Alarm);
 			} else {
-				await SetModeAsync (TrackerMode.Dormant);
+				await SetModeAsync (TrackerMode.Sleep);
 			}
 		}
 
