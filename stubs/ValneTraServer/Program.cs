@@ -14,15 +14,19 @@ namespace ValneTraServer
 
         public static void Main(string[] args)
         {
-            Build(args, Path.Combine(AppContext.BaseDirectory, "data.json")).Run();
+            Build(args, Load()).Run();
         }
 
-        public static WebApplication Build(string[] args, string dataPath)
+        public static JsonObject Load()
+        {
+            return JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
+        }
+
+        public static WebApplication Build(string[] args, JsonObject data)
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
-            var data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
             var gate = new SemaphoreSlim(1);
 
             // only the web service's host is served by its API; any other host is "the internet"

@@ -36,7 +36,8 @@ namespace ValneTra.Tests
         public ServerFixture()
         {
             this.Folder = Directory.CreateTempSubdirectory("valnetra").FullName;
-            this.server = ValneTraServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, Path.Combine(AppContext.BaseDirectory, "data.json"));
+            this.Data = ValneTraServer.Program.Load();
+            this.server = ValneTraServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" }, this.Data);
             this.server.StartAsync().GetAwaiter().GetResult();
             var address = this.server.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             proxy.Address = new Uri(address);
@@ -46,6 +47,9 @@ namespace ValneTra.Tests
         }
 
         public string Folder { get; private set; }
+
+        /// <summary>The server's data, which a test may change.</summary>
+        public JsonObject Data { get; private set; }
 
         public async Task<JsonNode> GetAsync(string resource)
         {

@@ -161,6 +161,8 @@ namespace Android.App
             }
             if (state == Resumed)
             {
+                if (this.State == Resumed)
+                    return;
                 if (this.State == Stopped)
                     this.OnRestart();
                 if (this.State == Created || this.State == Stopped)

@@ -50,6 +50,15 @@ namespace Android.Runtime
             DataFolder = dataFolder;
             // SpecialFolder.Personal is the documents folder of HOME
             Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
+            Stack.Clear();
+            Dialogs.Clear();
+            Notifications.Clear();
+            ExternalIntents.Clear();
+            Crashes.Clear();
+            LifecycleCallbacks.Clear();
+            Hud = null;
+            if (uiThread != null)
+                return;
             uiThread = new Thread(Loop) { IsBackground = true, Name = "main" };
             uiThread.Start();
         }
