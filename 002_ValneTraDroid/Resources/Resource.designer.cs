@@ -238,6 +238,13 @@ namespace ValneTra.Droid
 			{
 			}
 		}
+		public partial class Style
+		{
+			public const int AppTheme = 2131165184;
+			private Style()
+			{
+			}
+		}
 	}
 }
 #pragma warning restore 1591

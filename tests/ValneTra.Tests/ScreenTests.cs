@@ -18,23 +18,23 @@ namespace ValneTra.Tests
         {
             var now = DateTime.UtcNow;
             this.AddPosition(110, now.AddDays(-1));
-            this.AddPosition(111, now);
+            this.AddPosition(111, now.AddSeconds(-5));
             this.LogIn();
             Facade.Instance.AppEdition = AppEdition.Normal;
 
             var today = this.Do("dialog negative", "tap BtnMenu", "item 0", "tap rowLog", "screen");
             Assert.Contains("lblDay TextView \"" + DateTimeTool.GetShortDatePattern(now.ToLocalTime()) + "\"", today);
             Assert.Contains("lblCount TextView \"1 positions\"", today);
-            Assert.Contains("0: " + DateTimeTool.GetShortTimePattern(now.ToLocalTime()) + " | 60.2, 25.111", today);
+            Assert.Contains("0: " + DateTimeTool.GetShortTimePattern(now.AddSeconds(-5).ToLocalTime()) + " | 60.2, 25.111", today);
 
             var yesterday = this.Do("tap btnPreviousDay", "screen");
             Assert.Contains("0: " + DateTimeTool.GetShortTimePattern(now.AddDays(-1).ToLocalTime()) + " | 60.2, 25.11", yesterday);
             Assert.DoesNotContain("25.111", yesterday);
 
-            var later = DateTime.UtcNow.AddSeconds(1);
+            var later = DateTime.UtcNow;
             this.AddPosition(112, later);
             var resumed = this.Do("tap btnNextDay", "wait 2.1", "home", "resume", "screen");
-            Assert.Contains("lblCount TextView \"2 positions\"", resumed);
+            Assert.True(resumed.Contains("lblCount TextView \"2 positions\""), resumed);
             Assert.Contains("0: " + DateTimeTool.GetShortTimePattern(later.ToLocalTime()) + " | 60.2, 25.112", resumed);
         }
 

@@ -12,7 +12,7 @@ namespace ValneTra.Droid.Gcm
         /// </summary>
         private async Task UpdateValnetraServerAsync(string token)
         {
-            await registrationMutex.WaitAsync();
+            await this.registrationMutex.WaitAsync();
             try
             {
                 this.sharedPref.Edit().PutString("NewRegistrationToken", token).Commit();
@@ -20,7 +20,7 @@ namespace ValneTra.Droid.Gcm
             }
             finally
             {
-                registrationMutex.Release();
+                this.registrationMutex.Release();
             }
         }
 
