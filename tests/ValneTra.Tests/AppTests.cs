@@ -110,11 +110,11 @@ namespace ValneTra.Tests
             Assert.Contains("swLive ExtendedSwitch [on]", this.Do("screen"));
 
             this.Do("tap swAlarm");
-            Assert.Equal(5, (int)this.Tracker(11)["mode"]);
+            Assert.Equal(5, (int)this.Server.Tracker(11)["mode"]);
             this.Do("tap rowAlarm");
-            Assert.Equal(1, (int)this.Tracker(11)["mode"]);
+            Assert.Equal(1, (int)this.Server.Tracker(11)["mode"]);
             this.Do("tap swLive");
-            Assert.Equal(2, (int)this.Tracker(11)["mode"]);
+            Assert.Equal(2, (int)this.Server.Tracker(11)["mode"]);
             Assert.Contains("lblInfo TextView \"The tracker is up to date.\"", this.Do("screen"));
         }
 
@@ -128,7 +128,7 @@ namespace ValneTra.Tests
 
             Assert.Contains("dialog: Notice | This functionality is not available in this version.", output);
             Assert.Contains("swGeofence ExtendedSwitch [off]", this.Do("dialog positive", "screen"));
-            Assert.Equal(2, (int)this.Tracker(11)["mode"]);
+            Assert.Equal(2, (int)this.Server.Tracker(11)["mode"]);
         }
 
         [Fact]
@@ -153,18 +153,18 @@ namespace ValneTra.Tests
             Assert.Contains("circle: 60.1699,24.9384 radius 1000 m (selected)", screen);
 
             this.Do("pinch 2.5");
-            Assert.Equal(2500, (double)this.Tracker(12)["geofenceRadius"], 3);
+            Assert.Equal(2500, (double)this.Server.Tracker(12)["geofenceRadius"], 3);
             this.Do("pinch 100");
-            Assert.Equal(10000, (double)this.Tracker(12)["geofenceRadius"], 3);
+            Assert.Equal(10000, (double)this.Server.Tracker(12)["geofenceRadius"], 3);
             this.Do("pinch 0.001");
-            Assert.Equal(300, (double)this.Tracker(12)["geofenceRadius"], 3);
+            Assert.Equal(300, (double)this.Server.Tracker(12)["geofenceRadius"], 3);
 
             this.Do("map-tap 61 25", "map-tap 61 25");
-            Assert.Equal(61, (double)this.Tracker(12)["geofenceLatitude"]);
+            Assert.Equal(61, (double)this.Server.Tracker(12)["geofenceLatitude"]);
             Assert.Contains("circle: 61,25 radius 300 m (selected)", this.Do("screen"));
 
             this.Do("tap swGeofence");
-            Assert.Equal(1, (int)this.Tracker(12)["mode"]);
+            Assert.Equal(1, (int)this.Server.Tracker(12)["mode"]);
         }
 
         [Fact]

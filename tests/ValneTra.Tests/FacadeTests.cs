@@ -65,10 +65,10 @@ namespace ValneTra.Tests
 
             Assert.True(await this.facade.SetTrackerModeAsync(11, TrackerMode.Alarm));
             Assert.Equal(TrackerMode.Alarm, this.facade.GetTracker(11).Mode);
-            Assert.Equal(5, (int)(await this.server.GetAsync("trackers/11"))["mode"]);
+            Assert.Equal(5, (int)this.server.Tracker(11)["mode"]);
 
             Assert.True(await this.facade.SetTrackerModeAsync(11, TrackerMode.Geofence, 60.2, 24.9, 750));
-            var tracker = await this.server.GetAsync("trackers/11");
+            var tracker = this.server.Tracker(11);
             Assert.Equal(3, (int)tracker["mode"]);
             Assert.Equal(750, (double)tracker["geofenceRadius"]);
             Assert.Equal(60.2, this.facade.GetTracker(11).GeofenceLatitude);

@@ -47,11 +47,6 @@ namespace ValneTra.Tests
             return this.Do("type txtUser " + ServerFixture.Mail, "type txtPass " + ServerFixture.Pass, "tap btnLogin");
         }
 
-        protected JsonObject Tracker(int id)
-        {
-            return this.Server.Data["trackers"].AsArray().Select(t => t.AsObject()).Single(t => (int)t["id"] == id);
-        }
-
         protected JsonArray PushTokens
         {
             get { return (JsonArray)this.Server.Data["pushTokens"] ?? new JsonArray(); }

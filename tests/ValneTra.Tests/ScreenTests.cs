@@ -51,7 +51,7 @@ namespace ValneTra.Tests
             Assert.Contains("tvwSubscriptionEnd TextView \"Unknown\"", status);
             Assert.Contains("tvwWarrantyEnd TextView \"Unknown\"", status);
 
-            this.Tracker(12)["trackCount"] = 10500;
+            this.Server.Tracker(12)["trackCount"] = 10500;
             Assert.Contains("tvwBatteryLevel TextView \"25%\"", this.Do("wait 2.1", "home", "resume", "screen"));
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -51,13 +50,9 @@ namespace ValneTra.Tests
         /// <summary>The server's data, which a test may change.</summary>
         public JsonObject Data { get; private set; }
 
-        public async Task<JsonNode> GetAsync(string resource)
+        public JsonObject Tracker(int id)
         {
-            using (var client = new HttpClient())
-            {
-                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Mail + ":" + Pass)));
-                return JsonNode.Parse(await client.GetStringAsync("http://" + ValneTraServer.Program.ApiHost + "/" + resource));
-            }
+            return this.Data["trackers"].AsArray().Select(t => t.AsObject()).Single(t => (int)t["id"] == id);
         }
 
         public void StopServer()
