@@ -94,8 +94,6 @@ namespace Android.Graphics
 
         public int Height { get; private set; }
 
-        internal bool IsRecycled { get; private set; }
-
         public Config GetConfig()
         {
             return Config.Argb8888;
@@ -108,7 +106,6 @@ namespace Android.Graphics
 
         public void Recycle()
         {
-            this.IsRecycled = true;
         }
 
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
@@ -148,12 +145,10 @@ namespace Android.Graphics.Drawables
         {
         }
 
-        internal Bitmap Bitmap { get; private set; }
-
+        /// <summary>A drawable of a PNG; null for what is not one.</summary>
         public static Drawable CreateFromStream(Stream stream, string srcName)
         {
-            var bitmap = Bitmap.FromPng(stream);
-            return bitmap == null ? null : new Drawable { Bitmap = bitmap };
+            return Bitmap.FromPng(stream) == null ? null : new Drawable();
         }
     }
 }

@@ -8,14 +8,6 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        public Object()
-        {
-        }
-
-        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
-        {
-        }
-
         public void Dispose()
         {
         }

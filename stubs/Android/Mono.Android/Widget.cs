@@ -272,15 +272,9 @@ namespace Android.Widget
         {
             public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
             {
-                this.Parent = parent;
-                this.View = view;
                 this.Position = position;
                 this.Id = id;
             }
-
-            public AdapterView Parent { get; private set; }
-
-            public View View { get; private set; }
 
             public int Position { get; private set; }
 
