@@ -105,7 +105,8 @@ namespace Device
                 case "map-tap":
                 case "map-press":
                     var point = w[1].Split(' ').Concat(w.Skip(2)).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-                    this.Run(() => this.Map.Tap(new LatLng(point[0], point[1]), w[0] == "map-press"));
+                    var map = this.OnUi(() => this.Map);
+                    this.Run(() => map.Tap(new LatLng(point[0], point[1]), w[0] == "map-press"));
                     break;
                 case "pinch":
                     this.Pinch(float.Parse(w[1], CultureInfo.InvariantCulture));
@@ -213,7 +214,12 @@ namespace Device
 
         private GoogleMap Map
         {
-            get { return Host.Top.FragmentManager.Fragments.OfType<MapFragment>().Single().Map; }
+            get { return MapOf(Host.Top) ?? throw new ArgumentException("no map on this screen"); }
+        }
+
+        private static GoogleMap MapOf(Activity activity)
+        {
+            return activity?.FragmentManager.Fragments.OfType<MapFragment>().Select(f => f.Map).FirstOrDefault();
         }
 
         private static SlidingMenu Menu(Activity activity)
@@ -264,7 +270,7 @@ namespace Device
                 var menu = top != null ? Menu(top) : null;
                 if (menu != null && menu.OpenMenu != null)
                     lines.Add("menu: " + (menu.OpenMenu == menu.Children[0] ? "left" : "right"));
-                var map = top != null ? top.FragmentManager.Fragments.OfType<MapFragment>().Select(f => f.Map).FirstOrDefault() : null;
+                var map = MapOf(top);
                 if (map != null && map.InfoWindowMarker != null && map.InfoWindowAdapter != null)
                     lines.Add("info window: " + RowText(map.InfoWindowAdapter.GetInfoContents(map.InfoWindowMarker)).Replace(Environment.NewLine, "; "));
                 lock (Host.Notifications)
@@ -298,7 +304,7 @@ namespace Device
                 text.AppendLine("activity: " + top.GetType().Name);
                 foreach (var view in Visible(top.Window))
                     Describe(view, text);
-                var map = top.FragmentManager.Fragments.OfType<MapFragment>().Select(f => f.Map).FirstOrDefault();
+                var map = MapOf(top);
                 if (map != null)
                     Describe(map, text);
             });

@@ -244,31 +244,38 @@ namespace Android.Runtime
         // ---- the app's resources ----
 
         private static Dictionary<int, string> names;
+        private static Dictionary<string, int> ids;
+
+        /// <summary>Reads the ids of the app's Resource class once, both ways ("id/txtUser").</summary>
+        private static void ReadResources()
+        {
+            if (names != null)
+                return;
+            var byName = new Dictionary<string, int>();
+            var resource = AppAssembly.GetTypes().First(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
+            foreach (var kind in resource.GetNestedTypes())
+                foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    if (field.FieldType == typeof(int))
+                        byName[kind.Name.ToLowerInvariant() + "/" + field.Name] = (int)field.GetValue(null);
+            ids = byName;
+            names = byName.ToDictionary(pair => pair.Value, pair => pair.Key);
+        }
 
         /// <summary>The name of a resource id of the app's Resource class ("id/txtUser").</summary>
         public static string ResourceName(int id)
         {
-            if (names == null)
-            {
-                var map = new Dictionary<int, string>();
-                var resource = AppAssembly.GetTypes().First(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
-                foreach (var kind in resource.GetNestedTypes())
-                    foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
-                        if (field.FieldType == typeof(int))
-                            map[(int)field.GetValue(null)] = kind.Name.ToLowerInvariant() + "/" + field.Name;
-                names = map;
-            }
+            ReadResources();
             string name;
             return names.TryGetValue(id, out name) ? name : null;
         }
 
         public static int ResourceId(string kind, string name)
         {
-            ResourceName(0);
-            foreach (var pair in names)
-                if (pair.Value == kind + "/" + name)
-                    return pair.Key;
-            throw new InvalidOperationException("no resource " + kind + "/" + name);
+            ReadResources();
+            int id;
+            if (!ids.TryGetValue(kind + "/" + name, out id))
+                throw new InvalidOperationException("no resource " + kind + "/" + name);
+            return id;
         }
 
         public static Type FindType(string name)
