@@ -81,7 +81,10 @@ namespace Device
                     break;
                 case "select":
                     var spinner = this.OnUi(() => this.Find<Spinner>(w[1]));
-                    this.Run(() => spinner.SetSelection(int.Parse(w[2])));
+                    int position = int.Parse(w[2]);
+                    if (position < 0 || position >= spinner.Adapter.Count)
+                        throw new ArgumentException("no item " + position);
+                    this.Run(() => spinner.SetSelection(position));
                     break;
                 case "dialog":
                     var dialog = this.OnUi(() => this.Dialog);

@@ -255,6 +255,7 @@ namespace ValneTra.BusinessLayer
     {
       if (this.currentUser == null)
         return;
+      var userId = this.currentUser.Id;
 
       await this.updateTrackersMutex.WaitAsync().ConfigureAwait(false);
       try
@@ -263,7 +264,7 @@ namespace ValneTra.BusinessLayer
         if (this.GetShouldUpdate(lastUpdate))
           return;
 
-        var trackers = await this.serverAccess.GetTrackersAsync(this.currentUser.Id);
+        var trackers = await this.serverAccess.GetTrackersAsync(userId);
         if (trackers == null)
           return;
 
