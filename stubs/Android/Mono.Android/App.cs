@@ -149,14 +149,13 @@ namespace Android.App
             this.NoHistory = attribute != null && attribute.NoHistory;
         }
 
-        /// <summary>Moves the activity to a state through Android's callbacks, raising the application's lifecycle callbacks.</summary>
+        /// <summary>Moves the activity to a state through Android's callbacks; as on Android, each base callback raises the application's lifecycle callback.</summary>
         internal void Perform(int state)
         {
             if (state == Created)
             {
                 this.State = Created;
                 this.OnCreate(null);
-                Host.Raise(c => c.OnActivityCreated(this, null));
                 return;
             }
             if (state == Resumed)
@@ -166,26 +165,20 @@ namespace Android.App
                 if (this.State == Stopped)
                     this.OnRestart();
                 if (this.State == Created || this.State == Stopped)
-                {
                     this.OnStart();
-                    Host.Raise(c => c.OnActivityStarted(this));
-                }
                 this.State = Resumed;
                 this.OnResume();
-                Host.Raise(c => c.OnActivityResumed(this));
                 return;
             }
             if (this.State == Resumed)
             {
                 this.State = Paused;
                 this.OnPause();
-                Host.Raise(c => c.OnActivityPaused(this));
             }
             if (state >= Stopped && this.State == Paused)
             {
                 this.State = Stopped;
                 this.OnStop();
-                Host.Raise(c => c.OnActivityStopped(this));
             }
             if (state == Destroyed)
             {
@@ -193,16 +186,17 @@ namespace Android.App
                 lock (Host.Dialogs)
                     Host.Dialogs.RemoveAll(d => d.Owner == this);
                 this.OnDestroy();
-                Host.Raise(c => c.OnActivityDestroyed(this));
             }
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
+            Host.Raise(c => c.OnActivityCreated(this, savedInstanceState));
         }
 
         protected virtual void OnStart()
         {
+            Host.Raise(c => c.OnActivityStarted(this));
         }
 
         protected virtual void OnRestart()
@@ -211,18 +205,22 @@ namespace Android.App
 
         protected virtual void OnResume()
         {
+            Host.Raise(c => c.OnActivityResumed(this));
         }
 
         protected virtual void OnPause()
         {
+            Host.Raise(c => c.OnActivityPaused(this));
         }
 
         protected virtual void OnStop()
         {
+            Host.Raise(c => c.OnActivityStopped(this));
         }
 
         protected virtual void OnDestroy()
         {
+            Host.Raise(c => c.OnActivityDestroyed(this));
         }
 
         public virtual void OnBackPressed()
