@@ -34,7 +34,7 @@ namespace RestSharp.Portable
                 {
                     StatusCode = answer.StatusCode,
                     IsSuccess = answer.IsSuccessStatusCode,
-                    ResponseUri = answer.Headers.Location ?? message.RequestUri,
+                    Headers = answer.Headers,
                     Content = await answer.Content.ReadAsStringAsync().ConfigureAwait(false)
                 };
             }
@@ -47,7 +47,7 @@ namespace RestSharp.Portable
             {
                 StatusCode = response.StatusCode,
                 IsSuccess = response.IsSuccess,
-                ResponseUri = response.ResponseUri,
+                Headers = response.Headers,
                 Content = response.Content
             };
             if (typed.IsSuccess && !string.IsNullOrEmpty(typed.Content))

@@ -1,6 +1,6 @@
-// Stand-in for RestSharp.Portable's responses: status, success and the URI of the resource that answered.
-using System;
+// Stand-in for RestSharp.Portable's responses: status, success and the headers.
 using System.Net;
+using System.Net.Http.Headers;
 
 namespace RestSharp.Portable
 {
@@ -10,7 +10,7 @@ namespace RestSharp.Portable
 
         HttpStatusCode StatusCode { get; }
 
-        Uri ResponseUri { get; }
+        HttpHeaders Headers { get; }
 
         string Content { get; }
     }
@@ -26,7 +26,7 @@ namespace RestSharp.Portable
 
         public HttpStatusCode StatusCode { get; set; }
 
-        public Uri ResponseUri { get; set; }
+        public HttpHeaders Headers { get; set; }
 
         public string Content { get; set; }
     }

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using SQLite;
 using ValneTra.BusinessLayer;
 using ValneTra.ServiceAccessLayer;
 using Xunit;
@@ -25,6 +27,8 @@ namespace ValneTra.Tests
 
             Assert.True(await this.facade.LogInAsync(ServerFixture.Mail, ServerFixture.Pass));
             Assert.Equal("Anna Berg", this.facade.GetCurrentUser().Name);
+
+            Assert.False(await this.facade.LogInAsync(ServerFixture.Mail, "wrong"));
         }
 
         [Fact]
@@ -33,6 +37,16 @@ namespace ValneTra.Tests
             this.server.StopServer();
 
             await Assert.ThrowsAsync<InternetUnavailableException>(() => this.facade.LogInAsync(ServerFixture.Mail, ServerFixture.Pass));
+        }
+
+        [Fact]
+        public async Task LogInWithTheServerDownTakesTheStoredUserWithItsOwnPasswordOnly()
+        {
+            await this.facade.LogInAsync(ServerFixture.Mail, ServerFixture.Pass);
+            this.server.StopServer();
+
+            await Assert.ThrowsAsync<InternetUnavailableException>(() => this.facade.LogInAsync(ServerFixture.Mail, "wrong"));
+            Assert.True(await this.facade.LogInAsync(ServerFixture.Mail, ServerFixture.Pass));
         }
 
         [Fact]
@@ -55,6 +69,26 @@ namespace ValneTra.Tests
             Assert.False(this.facade.GetTracker(12).ShowOnMap);
             Assert.Equal(3, this.facade.GetPositionCount(11, DateTime.MinValue, DateTime.MaxValue));
             Assert.Equal(2, this.facade.GetPositionCount(12, DateTime.MinValue, DateTime.MaxValue));
+        }
+
+        [Fact]
+        public async Task PositionTimesStayUtcInAnotherTimeZone()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Helsinki");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                await this.facade.LogInAsync(ServerFixture.Mail, ServerFixture.Pass);
+                await this.facade.UpdateTrackersAsync();
+
+                Assert.Equal(new DateTime(2026, 12, 10, 8, 15, 0, DateTimeKind.Utc), this.facade.GetLastPosition(11).Timestamp);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
@@ -85,6 +119,9 @@ namespace ValneTra.Tests
             var token = new PushToken { UserId = 1, DeviceType = DeviceType.Android, Value = "token-1" };
             Assert.Equal(1, await this.facade.SavePushTokenAsync(token));
             Assert.Equal(1, token.Id);
+            await this.facade.SavePushTokenAsync(new PushToken { UserId = 1, DeviceType = DeviceType.Android, Value = "token-2" });
+            using (var db = new SQLiteConnection(Path.Combine(this.server.Folder, "valnetraDB.db3")))
+                Assert.Equal("token-2", db.Table<PushToken>().Single().Value);
 
             await this.facade.DownloadNewPushNotificationsAsync();
             await this.facade.DownloadNewPushNotificationsAsync();

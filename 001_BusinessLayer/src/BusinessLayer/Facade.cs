@@ -187,8 +187,12 @@ namespace ValneTra.BusinessLayer
       }
 
 
-      if (user == null)
-        user = this.repository.GetUser();
+      if (user == null && internetUnavailableException != null)
+      {
+        var storedUser = this.repository.GetUser();
+        if (storedUser != null && storedUser.Mail == mail && storedUser.Pass == pass)
+          user = storedUser;
+      }
 
       if (user == null)
       {
@@ -295,6 +299,8 @@ namespace ValneTra.BusinessLayer
           return;
 
         IList<Position> positions = await this.serverAccess.GetPositionsAsync(trackerId, lastUpdate ?? DateTime.MinValue);
+        if (positions == null)
+          return;
 
         foreach (Position position in positions)
           this.repository.SavePosition(position);
@@ -342,6 +348,8 @@ namespace ValneTra.BusinessLayer
         return;
       
       var pushNotifications = await this.serverAccess.GetPushNotificationsAsync(pushToken.Id);
+      if (pushNotifications == null)
+        return;
       this.repository.InsertPushNotifications(pushNotifications);
     }
 

@@ -94,11 +94,14 @@ namespace ValneTra.DataLayer
 
         public void Reset()
         {
-            database.Execute("DELETE FROM User");
-            database.Execute("DELETE FROM Tracker");
-            database.Execute("DELETE FROM Position");
-            database.Execute("DELETE FROM PushToken");
-            database.Execute("DELETE FROM PushNotification");
+            lock (locker)
+            {
+                database.Execute("DELETE FROM User");
+                database.Execute("DELETE FROM Tracker");
+                database.Execute("DELETE FROM Position");
+                database.Execute("DELETE FROM PushToken");
+                database.Execute("DELETE FROM PushNotification");
+            }
         }
 
         #endregion

@@ -52,7 +52,7 @@ namespace ValneTra.DataAccessLayer
 
         public int SavePushToken(PushToken pushToken)
         {
-            db.DeleteItem<PushToken>(pushToken.Id);
+            db.DeleteItems<PushToken>();
             return db.SaveItem(pushToken);
         }
 

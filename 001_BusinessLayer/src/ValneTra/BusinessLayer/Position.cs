@@ -38,7 +38,7 @@ namespace ValneTra.BusinessLayer
                 timestamp = value;
                 if (timestamp.Kind == DateTimeKind.Unspecified)
                 {
-                    timestamp = DateTime.SpecifyKind(timestamp.ToUniversalTime(), DateTimeKind.Utc);
+                    timestamp = DateTime.SpecifyKind(timestamp, DateTimeKind.Utc);
                 }
             }
         }

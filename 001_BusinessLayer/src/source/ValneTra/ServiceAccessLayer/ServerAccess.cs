@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ValneTra.BusinessLayer;
@@ -168,7 +170,7 @@ namespace ValneTra.ServiceAccessLayer
                 request.Method = HttpMethod.Get;
                 request.Resource = "trackers/{id}/positions";
                 request.AddUrlSegment("id", trackerId);
-                request.AddQueryParameter("minDateTime", minDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                request.AddQueryParameter("minDateTime", minDateTime.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 
                 IRestResponse<IList<Position>> response = await this.client.Execute<IList<Position>>(request);
 
@@ -282,7 +284,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if ((int)response.StatusCode == 201)
                 {
-                    string getResult = response.ResponseUri.ToString(); 
+                    string getResult = response.Headers.GetValues("Location").First(); 
                     int startPos = getResult.LastIndexOf("/") + 1; 
                     int pushTokenId = int.Parse(getResult.Substring(startPos));
 
