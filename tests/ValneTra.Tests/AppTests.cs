@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using ValneTra.BusinessLayer;
 using Xunit;
@@ -7,6 +9,12 @@ namespace ValneTra.Tests
 {
     public class AppTests : PhoneFixture
     {
+        /// <summary>The screens listening to the Facade's tracker updates.</summary>
+        private static int TrackersUpdatedHandlers
+        {
+            get { return ((Delegate)typeof(Facade).GetField("TrackersUpdated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Facade.Instance)).GetInvocationList().Length; }
+        }
+
         [Fact]
         public void StartsOnLoginAndOnTheMapOnceLoggedIn()
         {
@@ -91,6 +99,7 @@ namespace ValneTra.Tests
             this.LogIn();
 
             var list = this.Do("dialog negative", "tap BtnMenu", "screen");
+            var handlers = TrackersUpdatedHandlers;
             Assert.Contains("tvwMail TextView \"anna@example.com\"", list);
             Assert.Contains("android:list ListView\n    0: Car\n    1: Boat\n    2: Bike\n    3: Dog", list.Replace("\r", ""));
 
@@ -100,6 +109,9 @@ namespace ValneTra.Tests
 
             Assert.Contains("screen: LoginActivity", this.Do("back", "tap BtnMenu", "tap tvwBtnLogOut"));
             Assert.Null(Facade.Instance.GetCurrentUser());
+
+            this.LogIn();
+            Assert.Equal(handlers, TrackersUpdatedHandlers);
         }
 
         [Fact]

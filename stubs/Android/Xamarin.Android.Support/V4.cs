@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Android.Support.v4: support fragments, list fragments and fragment transactions.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Content.Res;
@@ -23,11 +24,21 @@ namespace Android.Support.V4.App
         {
             get { return this.supportFragmentManager; }
         }
+
+        /// <summary>Destroys the activity's fragments with it, as Android does.</summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            foreach (var fragment in this.supportFragmentManager.Fragments)
+                fragment.OnDestroy();
+        }
     }
 
     public class FragmentManager : Java.Lang.Object
     {
         private readonly FragmentActivity activity;
+
+        internal readonly List<Fragment> Fragments = new List<Fragment>();
 
         internal FragmentManager(FragmentActivity activity)
         {
@@ -98,6 +109,7 @@ namespace Android.Support.V4.App
         internal virtual void Perform(FragmentActivity activity, ViewGroup container)
         {
             this.Activity = activity;
+            activity.SupportFragmentManager.Fragments.Add(this);
             this.OnCreate(null);
             this.View = this.OnCreateView(LayoutInflater.From(activity), container, null);
             if (this.View != null)
@@ -120,6 +132,10 @@ namespace Android.Support.V4.App
         }
 
         public virtual void OnActivityCreated(Bundle savedInstanceState)
+        {
+        }
+
+        public virtual void OnDestroy()
         {
         }
     }

@@ -27,7 +27,7 @@ namespace ValneTra.Droid.Gcm
             this.sharedPref = PreferenceManager.GetDefaultSharedPreferences(Application.Context);    
         }
 
-        protected override async void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             string token = String.Empty;
             try
@@ -41,7 +41,7 @@ namespace ValneTra.Droid.Gcm
                 if (UserSettings.PushToken != token)
                 {
                     // Something has changed. Update the Valnetra server with the new app's information.
-                    await UpdateValnetraServerAsync(token);
+                    UpdateValnetraServerAsync(token).Wait();
                 }
             }
             catch (Exception e)

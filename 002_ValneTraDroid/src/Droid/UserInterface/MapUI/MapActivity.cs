@@ -160,6 +160,12 @@ namespace ValneTra.Droid.UserInterface.MapUI
             spnMapType.ItemSelected += SpnMapType_ItemSelected;
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            facade.TrackersUpdated -= facade_TrackersUpdated;
+        }
+
         public void OnMapReady(GoogleMap googleMap)
         {
             map = googleMap;
@@ -229,6 +235,10 @@ namespace ValneTra.Droid.UserInterface.MapUI
 
         private void ShowTrackers(bool shouldFocusMap)
         {
+            if (map == null)
+            {
+                return;
+            }
             ClearMap();
             IList<Tracker> trackers = facade.GetTrackers();
             foreach (Tracker tracker in trackers)
@@ -320,7 +330,9 @@ namespace ValneTra.Droid.UserInterface.MapUI
             Bitmap iconBm = null;
             System.IO.Stream iconStream = Assets.Open(path);
             iconBm = BitmapFactory.DecodeStream(iconStream);
+            iconStream.Close();
             Bitmap originalBm = iconBm.Copy(iconBm.GetConfig(), true);
+            iconBm.Recycle();
             int width = originalBm.Width;
             int height = originalBm.Height;
             int newWidth = 90;

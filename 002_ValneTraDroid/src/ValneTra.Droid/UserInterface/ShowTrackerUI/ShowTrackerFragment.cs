@@ -55,6 +55,13 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 				RemoveToolbar ();
 		}
 
+		public override void OnDestroy ()
+		{
+			base.OnDestroy ();
+
+			this.facade.TrackersUpdated -= facade_TrackersUpdated;
+		}
+
 		public override void OnListItemClick (ListView listView, View view, int position, long id)
 		{
 			var item = ((ShowTrackerListAdaptor)ListAdapter).GetItem(position);

@@ -52,8 +52,8 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 		{
 			try
 			{
-				Stream stream = Context.Assets.Open (filename);
-				return Drawable.CreateFromStream(stream, null);
+				using (Stream stream = Context.Assets.Open (filename))
+					return Drawable.CreateFromStream(stream, null);
 			}
 			catch (Java.IO.IOException)
 			{

@@ -47,6 +47,12 @@ namespace ValneTra.Droid.UserInterface.TrackerListUI
             facade.TrackersUpdated += facade_TrackersUpdated;
         }
 
+        public override void OnDestroy ()
+        {
+            base.OnDestroy ();
+            facade.TrackersUpdated -= facade_TrackersUpdated;
+        }
+
         public override void OnListItemClick (ListView listView, View view, int position, long id)
         {
             Tracker item = ((TrackerListListAdaptor)this.ListAdapter).GetItem(position);

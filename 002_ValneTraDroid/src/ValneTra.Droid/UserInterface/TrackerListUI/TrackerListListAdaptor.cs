@@ -41,6 +41,7 @@ namespace ValneTra.Droid.UserInterface.TrackerListUI
 			try{
 				Stream ims = this.Context.Assets.Open(filename);
 				Drawable d = Drawable.CreateFromStream(ims, null);
+				ims.Close();
 				return d;
 			}catch(global::Java.IO.IOException){
 				return null;

@@ -360,7 +360,7 @@ namespace ValneTra.Droid.UserInterface.GeofenceUI
 			{
 				this.grayMapLayer.Visibility = ViewStates.Invisible;
 
-				if (this.circle.Position.Latitude.CompareTo(0) != 0 && this.circle.Position.Latitude.CompareTo(0) != 0 && this.circle.Radius > 0)
+				if (this.circle.Position.Latitude.CompareTo(0) != 0 && this.circle.Position.Longitude.CompareTo(0) != 0 && this.circle.Radius > 0)
 				{
 					await ApplyGeofence();
 				}
