@@ -284,9 +284,9 @@ namespace ValneTra.ServiceAccessLayer
 
                 if ((int)response.StatusCode == 201)
                 {
-                    string getResult = response.Headers.GetValues("Location").First(); 
-                    int startPos = getResult.LastIndexOf("/") + 1; 
-                    int pushTokenId = int.Parse(getResult.Substring(startPos));
+                    string location = response.Headers.GetValues("Location").First(); 
+                    int startPos = location.LastIndexOf("/") + 1; 
+                    int pushTokenId = int.Parse(location.Substring(startPos));
 
                     return pushTokenId;
                 }

@@ -207,7 +207,7 @@ namespace ValneTra.Droid
 				PushNotification pushNotification = Facade.Instance.GetNewPushNotifications () [0];
 				Tracker tracker = Facade.Instance.GetTracker (pushNotification.TrackerId);
 
-				if (tracker.GetHasSubsription ()) {
+				if (tracker.GetHasSubscription ()) {
 					if (pushNotification.Type == PushNotificationType.OutsideGeofence) {
 						Activity.RunOnUiThread (() => Alerts.ShowOutsideGeofenceAlert (tracker.Name,
 						                                                               (object sender, DialogClickEventArgs e) => {

@@ -126,7 +126,7 @@ namespace ValneTra.BusinessLayer
         public DateTime? OnDevicePositionsUpdateTime { get; set; }
 
 
-        public bool GetHasSubsription()
+        public bool GetHasSubscription()
         {
             var result = SubscriptionId == -1 ? true : SubscriptionId > 0 ? SubscriptionEndDate != null ? SubscriptionEndDate >= System.DateTime.Now.ToUniversalTime() : false : false;
             return result;

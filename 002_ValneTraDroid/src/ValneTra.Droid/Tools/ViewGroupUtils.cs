@@ -15,7 +15,7 @@ namespace ValneTra.Droid.Tools
 			}
 		}
 
-		public static void replaceView(View currentView,View newView) {
+		public static void ReplaceView(View currentView,View newView) {
 			ViewGroup parent=ViewGroupUtils.GetParent(currentView);
 			if (parent == null) {
 				return;

@@ -29,12 +29,12 @@ namespace ValneTra.Droid.UserInterface.GeofenceUI
 
 		private class PinchGestureListener : ScaleGestureDetector.SimpleOnScaleGestureListener
 		{
-			private readonly GeofenceActivity ga;
+			private readonly GeofenceActivity geofenceActivity;
 			private ValneTra.Droid.UserInterface.MiscUI.GeofenceCircle circle;
 
-			public PinchGestureListener(GeofenceActivity ga, ValneTra.Droid.UserInterface.MiscUI.GeofenceCircle circle)
+			public PinchGestureListener(GeofenceActivity geofenceActivity, ValneTra.Droid.UserInterface.MiscUI.GeofenceCircle circle)
 			{
-				this.ga = ga;
+				this.geofenceActivity = geofenceActivity;
 				this.circle = circle;
 			}
 
@@ -83,7 +83,7 @@ namespace ValneTra.Droid.UserInterface.GeofenceUI
 				}
 
 				circle.DrawFillColor = true;
-				await ga.ApplyGeofence();
+				await geofenceActivity.ApplyGeofence();
 			}
 		}
 

@@ -243,7 +243,7 @@ namespace ValneTra.Droid.UserInterface.MapUI
             IList<Tracker> trackers = facade.GetTrackers();
             foreach (Tracker tracker in trackers)
             {
-                if (tracker.GetHasSubsription() && tracker.ShowOnMap)
+                if (tracker.GetHasSubscription() && tracker.ShowOnMap)
                 {
                     Position position = facade.GetLastPosition(tracker.Id);
                     if (position != null)

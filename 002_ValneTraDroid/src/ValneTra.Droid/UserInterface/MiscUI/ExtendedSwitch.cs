@@ -15,7 +15,7 @@ namespace ValneTra.Droid.UserInterface.MiscUI
 
         public ExtendedSwitch(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public ExtendedSwitch(Context context, IAttributeSet attrs, int difStyleAttr) : base(context, attrs, difStyleAttr) { }
+        public ExtendedSwitch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
 
         public event EventHandler<CheckedChangeEventArgs> SilentableCheckedChange

@@ -72,7 +72,7 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 			}
 			else
 			{
-				if (!item.Tracker.GetHasSubsription())
+				if (!item.Tracker.GetHasSubscription())
 				{
 					Alerts.ShowNoSubscriptionAlert();
 					UnSelectTracker(item, view);
@@ -128,9 +128,9 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 
 		void InitTrackerList ()
 		{
-			var txMyValnetras = this.View.FindViewById<TextView> (Resource.Id.txtMyValnetras);
-			txMyValnetras.Typeface = Typeface.CreateFromAsset (Android.App.Application.Context.Assets, "fonts/Oswald-Light.ttf");
-			txMyValnetras.Text = Resources.GetText (Resource.String.my_valnetras_text);
+			var txtMyValnetras = this.View.FindViewById<TextView> (Resource.Id.txtMyValnetras);
+			txtMyValnetras.Typeface = Typeface.CreateFromAsset (Android.App.Application.Context.Assets, "fonts/Oswald-Light.ttf");
+			txtMyValnetras.Text = Resources.GetText (Resource.String.my_valnetras_text);
 		}
 
 		void ShowUser ()
@@ -152,7 +152,7 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 			{
 				var newItem = new TrackerListItem(tracker);
 
-				if (newItem.Tracker.ShowOnMap && newItem.Tracker.GetHasSubsription() && newItem.HavePosition)
+				if (newItem.Tracker.ShowOnMap && newItem.Tracker.GetHasSubscription() && newItem.HavePosition)
 					newItem.Selected = true;
 
 				listItems.Add(newItem);

@@ -97,7 +97,7 @@ namespace ValneTra.Droid.UserInterface.TrackerUI
             }
 
             //Subscription
-            if(!tracker.GetHasSubsription())
+            if(!tracker.GetHasSubscription())
             {
                 RelativeLayout rowLog = FindViewById<RelativeLayout> (Resource.Id.rowLog);
                 rowLog.Visibility = ViewStates.Gone;
