@@ -47,8 +47,7 @@ namespace ValneTra.BusinessLayer
 
     public void SetServer(string user, string pass)
     {
-      var server = Server.Live;
-      this.serverAccess = new ServerAccess(server, user, pass);
+      this.serverAccess = new ServerAccess(Server.Live, user, pass);
     }
 
     public void SetSqliteConnection(SQLiteConnection conn)

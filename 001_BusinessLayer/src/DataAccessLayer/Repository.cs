@@ -82,8 +82,7 @@ namespace ValneTra.DataAccessLayer
 
         public int GetNewPushNotificationCount()
         {
-            var count = db.GetItems<PushNotification>().Count(p => p.New == true);
-            return count;
+            return db.GetItems<PushNotification>().Count(p => p.New == true);
         }
 
         public int SavePushNotification(PushNotification pushNotification)

@@ -71,8 +71,7 @@ namespace ValneTra.DataLayer
         {
             lock (locker)
             {
-                var result = database.Table<T>().Any();
-                return result == false;
+                return database.Table<T>().Any() == false;
             }
         }
 
@@ -108,11 +107,10 @@ namespace ValneTra.DataLayer
 
         public bool GetTrackerShowOnMap(int trackerId)
         {
-            var result = database.Table<Tracker>()
+            return database.Table<Tracker>()
                 .Where(x => x.Id == trackerId)
                 .Select(x => x.ShowOnMap)
                 .FirstOrDefault();
-            return result;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ValneTra.BusinessLayer;
@@ -64,8 +65,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if (response.IsSuccess)
                 {
-                    User user = response.Data;
-                    return user;
+                    return response.Data;
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();
@@ -100,8 +100,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if (response.IsSuccess)
                 {
-                    Tracker tracker = response.Data;
-                    return tracker;
+                    return response.Data;
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();
@@ -136,8 +135,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if (response.IsSuccess)
                 {
-                    IList<Tracker> trackers = response.Data;
-                    return trackers;
+                    return response.Data;
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();
@@ -176,8 +174,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if (response.IsSuccess)
                 {
-					IList<Position> positions = response.Data;
-                    return positions;
+                    return response.Data;
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();
@@ -240,7 +237,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 IRestResponse response = await this.client.Execute(request);
 
-                if ((int)response.StatusCode == 204)
+                if (response.StatusCode == HttpStatusCode.NoContent)
                 {
                     return true;
                 }
@@ -282,13 +279,11 @@ namespace ValneTra.ServiceAccessLayer
 
                 IRestResponse response = await this.client.Execute(request);
 
-                if ((int)response.StatusCode == 201)
+                if (response.StatusCode == HttpStatusCode.Created)
                 {
                     string location = response.Headers.GetValues("Location").First(); 
                     int startPos = location.LastIndexOf("/") + 1; 
-                    int pushTokenId = int.Parse(location.Substring(startPos));
-
-                    return pushTokenId;
+                    return int.Parse(location.Substring(startPos));
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();
@@ -314,8 +309,7 @@ namespace ValneTra.ServiceAccessLayer
 
                 if (response.IsSuccess)
                 {
-                    IList<PushNotification> pushNotifications = response.Data;
-                    return pushNotifications;
+                    return response.Data;
                 }
 
                 await this.ThrowExceptionIfInternetIsUnavailableAsync();

@@ -7,22 +7,19 @@ namespace ValneTra.Tools
   {
     public static string GetGeneralDateTimePattern(DateTime dateTime)
     {
-      var culture = CultureInfo.CurrentCulture;
-      var dateTimeFormat = culture.DateTimeFormat;
+      var dateTimeFormat = CultureInfo.CurrentCulture.DateTimeFormat;
       return dateTime.ToString("g", dateTimeFormat);
     }
 
     public static string GetShortDatePattern(DateTime dateTime)
     {
-      var culture = CultureInfo.CurrentCulture;
-      var dateTimeFormat = culture.DateTimeFormat;
+      var dateTimeFormat = CultureInfo.CurrentCulture.DateTimeFormat;
       return dateTime.ToString(dateTimeFormat.ShortDatePattern, dateTimeFormat);
     }
 
     public static string GetShortTimePattern(DateTime dateTime)
     {
-      var culture = CultureInfo.CurrentCulture;
-      var dateTimeFormat = culture.DateTimeFormat;
+      var dateTimeFormat = CultureInfo.CurrentCulture.DateTimeFormat;
       return dateTime.ToString(dateTimeFormat.ShortTimePattern, dateTimeFormat);
     }
     

@@ -128,13 +128,12 @@ namespace ValneTra.BusinessLayer
 
         public bool GetHasSubscription()
         {
-            var result = SubscriptionId == -1 ? true : SubscriptionId > 0 ? SubscriptionEndDate != null ? SubscriptionEndDate >= System.DateTime.Now.ToUniversalTime() : false : false;
-            return result;
+            return SubscriptionId == -1 ? true : SubscriptionId > 0 ? SubscriptionEndDate != null ? SubscriptionEndDate >= System.DateTime.Now.ToUniversalTime() : false : false;
         }
 
         public string GetBatteryLevel()
         {
-            float result = (1.0f - ((float)TrackCount / (float)maxTracks)) * 100.0f;
+            float result = (1.0f - ((float)TrackCount / maxTracks)) * 100.0f;
             if (result < 0)
                 result = 0;
             return (int)result + "%";

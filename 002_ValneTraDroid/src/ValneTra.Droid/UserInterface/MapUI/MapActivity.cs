@@ -327,9 +327,8 @@ namespace ValneTra.Droid.UserInterface.MapUI
 
         private Bitmap ResizeImage(string path)
         {
-            Bitmap iconBm = null;
             System.IO.Stream iconStream = Assets.Open(path);
-            iconBm = BitmapFactory.DecodeStream(iconStream);
+            Bitmap iconBm = BitmapFactory.DecodeStream(iconStream);
             iconStream.Close();
             Bitmap originalBm = iconBm.Copy(iconBm.GetConfig(), true);
             iconBm.Recycle();

@@ -158,7 +158,7 @@ namespace ValneTra.Droid.UserInterface.ShowTrackerUI
 				listItems.Add(newItem);
 			}
 
-			((Activity)Activity).RunOnUiThread(() => 
+			Activity.RunOnUiThread(() => 
 				{
 					ListAdapter = new ShowTrackerListAdaptor(Activity, listItems);
 				}

@@ -26,10 +26,10 @@ namespace ValneTra.Droid.UserInterface.TrackerListUI
 
 			Tracker item = GetItem (position);
 
-			ImageView imgIcon = (ImageView)convertView.FindViewById<ImageView> (Resource.Id.imgTrackerIcon);
+			ImageView imgIcon = convertView.FindViewById<ImageView> (Resource.Id.imgTrackerIcon);
 			imgIcon.SetImageDrawable (GetDrawableFromAssets("images/trackerIcons/"+item.Icon));
 
-			TextView tvwName = (TextView)convertView.FindViewById<TextView> (Resource.Id.tvwTrackerName);
+			TextView tvwName = convertView.FindViewById<TextView> (Resource.Id.tvwTrackerName);
 			tvwName.Typeface = Typeface.CreateFromAsset (Application.Context.Assets, "fonts/Oswald-Light.ttf");
 			tvwName.Text = item.Name;
 
